@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 
 using System.Windows.Forms;
+using DaisyImlxConverterClient;
 
 namespace Forms {
     /// <summary>
@@ -29,6 +30,9 @@ namespace Forms {
         static CheckBox logCheckBox;
         static CheckBox debugCheckBox;
         static TextBox commandBox;
+
+        // 前回のメッセージと入出力パスの保存先
+        UsageSetting setting = new UsageSetting();
 
         [STAThread]
         public static void Main() {
@@ -142,6 +146,11 @@ namespace Forms {
             commandBox.Size = new Size(executeButton.Location.X - 30 - 10, 30);
             commandBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             Controls.Add(commandBox);
+
+            // 前回のパスを復元する
+            srcfileBox.Text = setting.SrcPath;
+            dstfileBox.Text = setting.DstPath;
+            CommandUpdate();
         }
 
         /// <summary>
@@ -253,10 +262,20 @@ namespace Forms {
             // Any non-zero exit code is treated as failure, and the message directs the user to
             // the log file.
             if (result != 0){
-                MessageBox.Show("変換に失敗しました\n問題の詳細はログファイルを確認してください");
+                MessageBox.Show(SaveSetting("変換に失敗しました\n問題の詳細はログファイルを確認してください"));
                 return ;
             }
-            MessageBox.Show("変換が完了しました");
+            MessageBox.Show(SaveSetting("変換が完了しました"));
+        }
+
+        // 入出力パスと結果のメッセージを保存し、そのメッセージを返す
+        string SaveSetting(string message)
+        {
+            setting.SrcPath = srcfileBox.Text;
+            setting.DstPath = dstfileBox.Text;
+            setting.Message = message;
+            setting.Save();
+            return message;
         }
 
         void ReportButton_Click(object sender, EventArgs e)
