@@ -155,11 +155,11 @@ namespace Forms {
 
         /// <summary>
         /// Quotes a path containing spaces so the converter receives it as one argument. Quotes
-        /// already inside the text are not escaped, and an empty string stays empty, so that
-        /// argument disappears from the command line.
+        /// already inside the text are not escaped. An empty string becomes "", so that argument
+        /// keeps its place on the command line.
         /// </summary>
         string WrapIfSpaceContained(string _string){
-            if(_string.Contains(" ")){
+            if(_string.Contains(" ") || _string == ""){
                 return "\"" + _string + "\"";
             }
             else{
@@ -259,6 +259,7 @@ namespace Forms {
             //プロセスが終了するまで待機する
             p.WaitForExit();
             int result = p.ExitCode;
+            p.Dispose();
             // Any non-zero exit code is treated as failure, and the message directs the user to
             // the log file.
             if (result != 0){
@@ -280,8 +281,8 @@ namespace Forms {
 
         void ReportButton_Click(object sender, EventArgs e)
         {
-            DialogResult dr = MessageBox.Show("問題のファイルを報告",
-                "ファイルをアップロードしますか？",
+            DialogResult dr = MessageBox.Show("ファイルをアップロードしますか？",
+                "問題のファイルを報告",
                 MessageBoxButtons.YesNo);
 
             if (dr == DialogResult.No){
@@ -295,6 +296,12 @@ namespace Forms {
             p.StartInfo.Arguments = SrcFilePath();
             p.Start();
             p.WaitForExit();
+            int result = p.ExitCode;
+            p.Dispose();
+            if (result != 0){
+                MessageBox.Show("問題のファイルの報告に失敗しました");
+                return ;
+            }
             MessageBox.Show("問題のファイルを報告しました");
         }
     }

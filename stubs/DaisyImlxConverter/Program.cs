@@ -15,6 +15,8 @@ namespace DaisyImlxConverter
             List<string> paths = new List<string>(args);
             bool logging = paths.Remove("-l");
             bool debug = paths.Remove("-d");
+            // An empty box reaches here as an empty argument; it names no path.
+            paths.RemoveAll(path => path == "");
             using (TextWriter log = logging ? new StreamWriter("DaisyImlxConverter.log", true) : Console.Error)
             {
                 if (debug)

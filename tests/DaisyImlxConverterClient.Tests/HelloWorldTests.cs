@@ -101,7 +101,7 @@ namespace DaisyImlxConverterClient.Tests
             string epub = Touch("book.epub");
             Assert.Equal(new[] { "Select EPUB" }, Click("Select EPUB", Type(epub, "Open")));
             Assert.Equal(epub, Box("srcfileBox").Text);
-            Assert.Equal(epub + " ", Box("commandBox").Text);
+            Assert.Equal(epub + " \"\"", Box("commandBox").Text);
         }
 
         [Fact]
@@ -115,7 +115,7 @@ namespace DaisyImlxConverterClient.Tests
                 Press("OK")(dialog);
             });
             Assert.Equal(daisy, Box("srcfileBox").Text);
-            Assert.Equal("\"" + daisy + "\" ", Box("commandBox").Text);
+            Assert.Equal("\"" + daisy + "\" \"\"", Box("commandBox").Text);
         }
 
         [Fact]
@@ -124,7 +124,7 @@ namespace DaisyImlxConverterClient.Tests
             string dst = Path.Combine(dir, "out");
             Click("Select Save", Type(dst, "Save"));
             Assert.Equal(dst + ".imlx", Box("dstfileBox").Text);
-            Assert.Equal(" " + dst + ".imlx", Box("commandBox").Text);
+            Assert.Equal("\"\" " + dst + ".imlx", Box("commandBox").Text);
         }
 
         [Fact]
@@ -153,17 +153,20 @@ namespace DaisyImlxConverterClient.Tests
         }
 
         [Fact]
-        public void ReportRunsNothingOnNoAndReportsTheSourceOnYes()
+        public void ReportRunsNothingOnNoReportsTheSourceOnYesAndTellsOfAFailure()
         {
             string name = Path.GetFileName(dir) + " book.epub";
             string report = Path.Combine("reports", name);
             Box("srcfileBox").Text = Touch(name);
-            Assert.Equal(new[] { "問題のファイルを報告" }, Click("Report", Press("No")));
+            Assert.Equal(new[] { "ファイルをアップロードしますか？" }, Click("Report", Press("No")));
             Assert.False(File.Exists(report));
 
-            Assert.Equal(new[] { "問題のファイルを報告", "問題のファイルを報告しました" }, Click("Report", Press("Yes"), Press("OK")));
+            Assert.Equal(new[] { "ファイルをアップロードしますか？", "問題のファイルを報告しました" }, Click("Report", Press("Yes"), Press("OK")));
             Assert.True(File.Exists(report));
             File.Delete(report);
+
+            Box("srcfileBox").Text = Path.Combine(dir, "missing.epub");
+            Assert.Equal(new[] { "ファイルをアップロードしますか？", "問題のファイルの報告に失敗しました" }, Click("Report", Press("Yes"), Press("OK")));
         }
 
         [Fact]
