@@ -158,12 +158,12 @@ namespace Forms {
         /// already inside the text are not escaped. An empty string becomes "", so that argument
         /// keeps its place on the command line.
         /// </summary>
-        string WrapIfSpaceContained(string _string){
-            if(_string.Contains(" ") || _string == ""){
-                return "\"" + _string + "\"";
+        string WrapIfSpaceContained(string path){
+            if(path.Contains(" ") || path == ""){
+                return "\"" + path + "\"";
             }
             else{
-                return _string;
+                return path;
             }
         }
 
@@ -229,17 +229,17 @@ namespace Forms {
         /// </summary>
         void CommandUpdate(object sender=null,EventArgs e=null)
         {
-            List<string> arguements = new List<string>();
+            List<string> arguments = new List<string>();
             if(logCheckBox.Checked){
-                arguements.Add(@"-l");
+                arguments.Add(@"-l");
             }
             if(debugCheckBox.Checked){
-                arguements.Add(@"-d");
+                arguments.Add(@"-d");
             }
 
-            arguements.Add(SrcFilePath());
-            arguements.Add(DstFilePath());
-            commandBox.Text = String.Join(" ", arguements);
+            arguments.Add(SrcFilePath());
+            arguments.Add(DstFilePath());
+            commandBox.Text = String.Join(" ", arguments);
         }
 
         // 変換ボタンクリック時
